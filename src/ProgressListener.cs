@@ -67,13 +67,15 @@ namespace Speedtest.SharedSuite
                         break;
                     default:
                         // An unknown stage keeps the previous currentTestEvent, and Started is
-                        // still raised with it. This raise is not guarded, so a throwing handler
-                        // propagates.
-                        TestEventErrored(
-                            currentTestEvent,
-                            suite,
-                            new SpeedtestEngineException(-1, "Unknown stage completed")
-                        );
+                        // still raised with it.
+                        var unknownStage = new SpeedtestEngineException(-1, "Unknown stage completed");
+                        foreach (var d in this.TestEventErrored.GetInvocationList()) {
+                            try {
+                                (d as TestEventErrorHandler)(currentTestEvent, suite, unknownStage);
+                            } catch (System.Exception e) {
+                                AnalyticsFactory.Tracker.logMessage("ProgressListener:" + e.Message + ": " + e.StackTrace);
+                            }
+                        }
                         break;
                 }
 
@@ -121,13 +123,20 @@ namespace Speedtest.SharedSuite
         }
 
         override public void error(Suite suite, Error error) {
+            SpeedtestEngineException ex;
             try {
                 // Copy string, otherwise we crash sometimes
-                TestEventErrored(currentTestEvent, suite, new SpeedtestEngineException(error.code, new string(error.description.ToCharArray())));
+                ex = new SpeedtestEngineException(error.code, new string(error.description.ToCharArray()));
             } catch (System.Exception) {
-                // If the first raise throws, for example on a null description, subscribers are
-                // notified again with the fixed text "test failed".
-                TestEventErrored(currentTestEvent, suite, new SpeedtestEngineException(error.code, "test failed"));
+                // A description that can't be copied, such as null, gives the fixed text "test failed".
+                ex = new SpeedtestEngineException(error.code, "test failed");
+            }
+            foreach (var d in this.TestEventErrored.GetInvocationList()) {
+                try {
+                    (d as TestEventErrorHandler)(currentTestEvent, suite, ex);
+                } catch (System.Exception e) {
+                    AnalyticsFactory.Tracker.logMessage("ErrorListener:" + e.Message + ": " + e.StackTrace);
+                }
             }
             AnalyticsFactory.Tracker.logMessage(string.Format("SuiteError:{0}", error.code));
 

@@ -57,15 +57,21 @@ public class ProgressListenerTests {
         others.TestEventStarted += (e, s) => throw new Exception("bad start");
         others.TestEventProgressed += (e, s, r) => throw new Exception("bad progress");
         others.TestEventEnded += (e, s, r, c) => throw new Exception("bad end");
+        others.TestEventErrored += (e, s, ex) => throw new Exception("bad error");
         others.TestEventStarted += (e, s) => log.Add("Started");
         others.TestEventProgressed += (e, s, r) => log.Add("Progressed");
         others.TestEventEnded += (e, s, r, c) => log.Add("Ended");
+        others.TestEventErrored += (e, s, ex) => log.Add(ex.Message);
 
+        suite.currentStageType = (StageType)7;
         string text = output(() => {
             others.progress(suite, new Reading());
             others.complete(suite, new Reading());
+            others.error(suite, new Error(3, "socket closed"));
         });
-        Assert.Equal(new object[] { "Started", "Progressed", "Ended" }, log);
+        Assert.Equal(new object[] { "Unknown stage completed", "Started", "Progressed", "Ended", "socket closed" }, log);
+        Assert.Contains("analytics: ErrorListener:bad error", text);
+        Assert.Contains("analytics: SuiteError:3", text);
         Assert.Contains("analytics: ProgressListener:bad start", text);
         Assert.Contains("analytics: ProgressListener:bad progress", text);
         Assert.Contains("analytics: CompleteListener:bad end", text);
