@@ -155,7 +155,7 @@ namespace Speedtest.SharedSuite
             // Do nothing
         }
 
-        override public void serverVersion(Suite arg0, uint major, uint minor, uint patch, string buildString) {
+        override public void serverVersion(Suite suite, uint major, uint minor, uint patch, string buildString) {
             UnityEngine.Debug.Log(string.Format("Server Version: {0}.{1}.{2} {3}", major, minor, patch, buildString));
         }
 
