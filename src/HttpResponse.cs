@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Threading.Tasks;
 
 namespace Speedtest.SharedSuite
 {
@@ -39,10 +38,9 @@ namespace Speedtest.SharedSuite
             }
 
             try {
-                Task<string> t = response.Content.ReadAsStringAsync();
                 // Blocks until the whole body is read; any read failure returns "" just as a
                 // missing body does.
-                return t.Result;
+                return response.Content.ReadAsStringAsync().Result;
             } catch(Exception) {
                 return "";
             }

@@ -141,7 +141,7 @@ namespace Speedtest.SharedSuite
             AnalyticsFactory.Tracker.logMessage(string.Format("SuiteError:{0}", error.code));
 
             // Copy integer
-            var errorCode = error.code + 0;
+            var errorCode = error.code;
             // Logs only in debug builds, on a worker task that captures just the copied int rather
             // than error.
             if (Debug.isDebugBuild) {
