@@ -68,14 +68,7 @@ namespace Speedtest.SharedSuite
                     default:
                         // An unknown stage keeps the previous currentTestEvent, and Started is
                         // still raised with it.
-                        var unknownStage = new SpeedtestEngineException(-1, "Unknown stage completed");
-                        foreach (var d in this.TestEventErrored.GetInvocationList()) {
-                            try {
-                                (d as TestEventErrorHandler)(currentTestEvent, suite, unknownStage);
-                            } catch (System.Exception e) {
-                                AnalyticsFactory.Tracker.logMessage("ProgressListener:" + e.Message + ": " + e.StackTrace);
-                            }
-                        }
+                        raiseErrored(suite, new SpeedtestEngineException(-1, "Unknown stage completed"), "ProgressListener:");
                         break;
                 }
 
@@ -131,13 +124,7 @@ namespace Speedtest.SharedSuite
                 // A description that can't be copied, such as null, gives the fixed text "test failed".
                 ex = new SpeedtestEngineException(error.code, "test failed");
             }
-            foreach (var d in this.TestEventErrored.GetInvocationList()) {
-                try {
-                    (d as TestEventErrorHandler)(currentTestEvent, suite, ex);
-                } catch (System.Exception e) {
-                    AnalyticsFactory.Tracker.logMessage("ErrorListener:" + e.Message + ": " + e.StackTrace);
-                }
-            }
+            raiseErrored(suite, ex, "ErrorListener:");
             AnalyticsFactory.Tracker.logMessage(string.Format("SuiteError:{0}", error.code));
 
             // Copy integer
@@ -148,6 +135,16 @@ namespace Speedtest.SharedSuite
                 Task.Factory.StartNew(() => {
                     UnityEngine.Debug.Log(string.Format("SSS Error: {0}", errorCode));
                 });
+            }
+        }
+
+        private void raiseErrored(Suite suite, SpeedtestEngineException ex, string logPrefix) {
+            foreach (var d in this.TestEventErrored.GetInvocationList()) {
+                try {
+                    (d as TestEventErrorHandler)(currentTestEvent, suite, ex);
+                } catch (System.Exception e) {
+                    AnalyticsFactory.Tracker.logMessage(logPrefix + e.Message + ": " + e.StackTrace);
+                }
             }
         }
 
